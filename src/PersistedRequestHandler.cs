@@ -43,7 +43,6 @@ namespace InsiteCssService.Helper
             {
                 retVal = "";
                 logger.LogCssService("InsiteGuidanzService::Unable to read Guidanz request from file " + fileName);
-                DeleteCSSRequestFile(fileName);
             }
             return retVal;
         }
@@ -58,7 +57,7 @@ namespace InsiteCssService.Helper
             {
                 File.Delete(fileName);
             }
-            catch (FileNotFoundException)
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
             {
                 MessageLogger.LogMessage(MessageType.Error, "GuidanzDebug DeleteCSSRequestFile::Unable to delete file " + fileName);
             }
