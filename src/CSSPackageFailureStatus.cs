@@ -5,8 +5,8 @@ namespace InsiteCssService.Helper
     /// </summary>
     public class CSSPackageFailureStatus
     {
-        public bool ResonceStatusNotOk { get; set; }
-        public bool ResponceStatusNull { get; set; }
+        public bool ResponseStatusNotOk { get; set; }
+        public bool ResponseStatusNull { get; set; }
         public bool ErrorSendingData { get; set; }
         public bool ErrorRetrievingAuthToken { get; set; }
         public bool NoInternetConnection { get; set; }

@@ -61,10 +61,10 @@ namespace InsiteCssService.Helper
                                 if (responseData.Status != "OK")
                                 {
                                     if (!(cssPackageFailureDict.Count > 0 &&
-                                        cssPackageFailureDict.ContainsKey(cssFileName) && (!cssPackageFailureDict.ContainsKey(cssFileName) || cssPackageFailureDict[cssFileName].ResonceStatusNotOk)))
+                                        cssPackageFailureDict.ContainsKey(cssFileName) && (!cssPackageFailureDict.ContainsKey(cssFileName) || cssPackageFailureDict[cssFileName].ResponseStatusNotOk)))
                                     {
                                         logger.LogCssService("InsiteGuidanzService - Received error response from Guidanz Server for JobOrder Id " + cssJobOrderId + ". Error Code:" + responseData.Error_Code + " Error Desc:" + responseData.Error_Description);
-                                        cssFailurePackage.ResonceStatusNotOk = true;
+                                        cssFailurePackage.ResponseStatusNotOk = true;
                                     }                                    
                                 }
                                 else
@@ -79,10 +79,10 @@ namespace InsiteCssService.Helper
                                 if (cssPackageFailureDict.Count == 0 ||
                                         !cssPackageFailureDict.ContainsKey(cssFileName) ||
                                         (cssPackageFailureDict.ContainsKey(cssFileName) &&
-                                        !cssPackageFailureDict[cssFileName].ResponceStatusNull))
+                                        !cssPackageFailureDict[cssFileName].ResponseStatusNull))
                                 {
                                     logger.LogCssService("InsiteGuidanzService::SendDataToCSSServer - Unable to process response from Guidanz Server for JobOrder Id " + cssJobOrderId);
-                                    cssFailurePackage.ResponceStatusNull = true;
+                                    cssFailurePackage.ResponseStatusNull = true;
                                 }
 
                             }

@@ -81,7 +81,7 @@ namespace InsiteCssService.Tests
             Assert.True(File.Exists(requestFile));
             KeyValuePair<string, CSSPackageFailureStatus> failure = Assert.Single(CssRequestHandler.CSSPackageFailureDictionary);
             Assert.EndsWith(jobOrderId + ".dat", failure.Key);
-            Assert.Equal(serverInReach, failure.Value.ResonceStatusNotOk);
+            Assert.Equal(serverInReach, failure.Value.ResponseStatusNotOk);
             Assert.Equal(!serverInReach, failure.Value.ErrorRetrievingAuthToken);
             Assert.Single(File.ReadAllLines(LogFile), line => line.Contains("JobOrder Id " + jobOrderId));
         }
