@@ -43,7 +43,6 @@ namespace InsiteCssService.Helper
             CSSPackageFailureStatus cssFailurePackage = GetCSSPackageStatus();
             string cssFileName = CssRequestManager.CSSFileName;
             bool dataSentSuccessfully = false;
-            bool bRetval = false;
             for (int nRetryCount = 0; nRetryCount < Constants.RetryCount; nRetryCount++)
             {
                 try
@@ -51,8 +50,7 @@ namespace InsiteCssService.Helper
                     int description;
                     if (InternetConnectionHelper.GetInternetConnectionState(out description, 0))
                     {
-                        var task = Task.Run(() => { return _cssServerCommHelper.SendDataToCSSServer(cssJobOrderId, jsonData); });
-                        ErrorCode errCode = (ErrorCode)await task;
+                        ErrorCode errCode = (ErrorCode)await Task.Run(() => _cssServerCommHelper.SendDataToCSSServer(cssJobOrderId, jsonData));
                         if (errCode == ErrorCode.ErrorSuccess)
                         {
                             CSSResponseData responseData = _cssServerCommHelper.GetServerResponse();
@@ -70,7 +68,6 @@ namespace InsiteCssService.Helper
                                 else
                                 {
                                     dataSentSuccessfully = true;
-                                    bRetval = true;
                                     nRetryCount = Constants.RetryCount;
                                 }
                             }
@@ -145,7 +142,7 @@ namespace InsiteCssService.Helper
                 }
             }
 
-            return bRetval;
+            return dataSentSuccessfully;
         }
 
         /// <summary>
@@ -155,7 +152,7 @@ namespace InsiteCssService.Helper
         private CSSPackageFailureStatus GetCSSPackageStatus()
         {
             CSSPackageFailureStatus retVal;
-            string cssFileName = CssRequestManager.CSSFileName; ;
+            string cssFileName = CssRequestManager.CSSFileName;
             if (cssPackageFailureDict.Count > 0 && cssPackageFailureDict.ContainsKey(cssFileName))
             {
                 retVal = cssPackageFailureDict[cssFileName];

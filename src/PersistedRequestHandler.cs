@@ -126,8 +126,7 @@ namespace InsiteCssService.Helper
             DirectoryInfo dir = new DirectoryInfo(cssPath);
             if (dir.Exists)
             {
-                string fileFilter = Constants.PersistedFileFilter;
-                FileInfo[] fileInfos = dir.GetFiles(fileFilter, SearchOption.TopDirectoryOnly);
+                FileInfo[] fileInfos = dir.GetFiles(Constants.PersistedFileFilter, SearchOption.TopDirectoryOnly);
 
                 // return the list of file names
                 foreach (var item in fileInfos)
